@@ -118,7 +118,7 @@ namespace B1CRBridge
                 string[] subKeys = softKey.GetSubKeyNames();
                 foreach (string key in subKeys)
                 {
-                    if (key == regKey) 
+                    if (string.Equals(key, regKey, StringComparison.OrdinalIgnoreCase))
                     {
                         try
                         {

@@ -2202,7 +2202,7 @@ namespace B1CRBridge
 					int nEndPos = strMatch.IndexOf("}");
 					if (nEndPos > nPos && nPos >= 0)
 					{
-						strTemp = strServerInfo.Substring(nPos + 1, nEndPos - nPos - 1);
+						strTemp = strMatch.Substring(nPos + 1, nEndPos - nPos - 1);
 					}
 				}
 			}
