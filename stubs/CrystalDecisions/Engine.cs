@@ -228,6 +228,7 @@ namespace CrystalDecisions.CrystalReports.Engine
             using (XmlWriter writer = XmlWriter.Create(fileName, settings))
             {
                 writer.WriteStartElement("report");
+                writer.WriteAttributeString("title", SummaryInfo.ReportTitle);
                 writer.WriteAttributeString("savedData", saveDataWithReport ? "true" : "false");
                 writer.WriteAttributeString("major", m_majorVersion.ToString());
                 writer.WriteAttributeString("minor", m_minorVersion.ToString());
@@ -556,10 +557,6 @@ namespace CrystalDecisions.CrystalReports.Engine
 
         private void Write(XmlWriter writer)
         {
-            if (!IsSubreport)
-            {
-                writer.WriteAttributeString("title", SummaryInfo.ReportTitle);
-            }
             foreach (IConnectionInfo item in m_connections)
             {
                 ConnectionInfo connection = (ConnectionInfo)item;

@@ -128,11 +128,18 @@ namespace CrystalDecisions.Shared
         public bool IntegratedSecurity { get; set; }
         public bool AllowCustomConnection { get; set; }
 
+        /// <summary>
+        /// With integrated security the connection logs on with no user and password.
+        /// </summary>
         public void SetConnection(string server, string database, bool useIntegratedSecurity)
         {
             ServerName = server;
             DatabaseName = database;
             IntegratedSecurity = useIntegratedSecurity;
+            if (useIntegratedSecurity)
+            {
+                UserID = Password = string.Empty;
+            }
         }
 
         public void SetConnection(string server, string database, string user, string password)
