@@ -1,5 +1,8 @@
 using System;
+using System.Diagnostics;
 using System.IO;
+using System.Linq;
+using System.Threading;
 using B1CRBridge;
 using Xunit;
 
@@ -49,6 +52,27 @@ namespace B1CRBridge.Tests
             string output = NewPath(".txt");
             report.ExportToTXT(output);
             return File.ReadAllText(output);
+        }
+
+        /// <summary>
+        /// Runs a print and returns the text of the PDF that the default cups-pdf queue makes of it.
+        /// </summary>
+        internal static string Printed(Action print)
+        {
+            string folder = Path.Combine(Environment.GetEnvironmentVariable("HOME"), "PDF");
+            Directory.CreateDirectory(folder);
+            int before = Directory.GetFiles(folder).Length;
+            print();
+            for (int i = 0; i < 300 && Directory.GetFiles(folder).Length == before; i++)
+            {
+                Thread.Sleep(100);
+            }
+            string pdf = Directory.GetFiles(folder).OrderBy(f => File.GetLastWriteTime(f)).Last();
+            Thread.Sleep(500);
+            Process text = Process.Start(new ProcessStartInfo("pdftotext", "-layout \"" + pdf + "\" -") { UseShellExecute = false, RedirectStandardOutput = true });
+            string output = text.StandardOutput.ReadToEnd();
+            text.WaitForExit();
+            return output;
         }
 
         internal static string Error(Action action)
