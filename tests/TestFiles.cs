@@ -55,7 +55,7 @@ namespace B1CRBridge.Tests
         }
 
         /// <summary>
-        /// Runs a print and returns the text of the PDF that the default cups-pdf queue makes of it.
+        /// Runs a print and returns the PDF file that the default cups-pdf queue makes of it.
         /// </summary>
         internal static string Printed(Action print)
         {
@@ -67,12 +67,21 @@ namespace B1CRBridge.Tests
             {
                 Thread.Sleep(100);
             }
-            string pdf = Directory.GetFiles(folder).OrderBy(f => File.GetLastWriteTime(f)).Last();
             Thread.Sleep(500);
-            Process text = Process.Start(new ProcessStartInfo("pdftotext", "-layout \"" + pdf + "\" -") { UseShellExecute = false, RedirectStandardOutput = true });
-            string output = text.StandardOutput.ReadToEnd();
-            text.WaitForExit();
+            return Directory.GetFiles(folder).OrderBy(f => File.GetLastWriteTime(f)).Last();
+        }
+
+        internal static string Run(string program, string arguments)
+        {
+            Process process = Process.Start(new ProcessStartInfo(program, arguments) { UseShellExecute = false, RedirectStandardOutput = true });
+            string output = process.StandardOutput.ReadToEnd();
+            process.WaitForExit();
             return output;
+        }
+
+        internal static string PdfText(string pdf)
+        {
+            return Run("pdftotext", "-layout \"" + pdf + "\" -");
         }
 
         internal static string Error(Action action)

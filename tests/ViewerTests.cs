@@ -74,7 +74,7 @@ namespace B1CRBridge.Tests
             Assert.False(report.IsMainReportActive());
             Assert.Contains("Report: Lines", Lines(report, 1).Items.Cast<string>());
 
-            string printed = TestFiles.Printed(report.PrintCurrentTab);
+            string printed = TestFiles.PdfText(TestFiles.Printed(report.PrintCurrentTab));
             Assert.Contains("Report: Lines", printed);
             Assert.DoesNotContain("A/R Invoice", printed);
             report.Close();
