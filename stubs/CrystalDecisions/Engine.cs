@@ -19,9 +19,6 @@ namespace CrystalDecisions.CrystalReports.Engine
 {
     public class FormattingException : Exception
     {
-        public FormattingException(string message) : base(message)
-        {
-        }
     }
 
     public class SummaryInfo

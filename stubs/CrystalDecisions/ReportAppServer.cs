@@ -15,7 +15,7 @@ namespace CrystalDecisions.ReportAppServer.DataDefModel
         string Name { get; }
     }
 
-    public class Field : ISCRField
+    internal class Field : ISCRField
     {
         public string Name { get; set; }
     }
@@ -274,7 +274,7 @@ namespace CrystalDecisions.ReportAppServer.Controllers
         }
     }
 
-    public class ReportDefController : ISCRReportDefController2, ISCRReportSectionController
+    internal class ReportDefController : ISCRReportDefController2, ISCRReportSectionController
     {
         internal ReportDefController(ReportDefinition definition)
         {

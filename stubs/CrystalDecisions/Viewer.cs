@@ -37,7 +37,7 @@ namespace CrystalDecisions.Windows.Forms
         {
             m_tabs.Dock = DockStyle.Fill;
             m_tabs.SelectedIndexChanged += (sender, e) => ShowPage();
-            m_toolbar.Items.Add("|<", null, (sender, e) => ShowFirstPage());
+            m_toolbar.Items.Add("|<", null, (sender, e) => ShowNthPage(1));
             m_toolbar.Items.Add("<", null, (sender, e) => ShowNthPage(GetCurrentPageNumber() - 1));
             m_toolbar.Items.Add(">", null, (sender, e) => ShowNthPage(GetCurrentPageNumber() + 1));
             m_toolbar.Items.Add(">|", null, (sender, e) => ShowLastPage());
@@ -82,11 +82,6 @@ namespace CrystalDecisions.Windows.Forms
         public int GetCurrentPageNumber()
         {
             return m_pages[ActiveViewIndex] + 1;
-        }
-
-        public void ShowFirstPage()
-        {
-            ShowNthPage(1);
         }
 
         public void ShowLastPage()
