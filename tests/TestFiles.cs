@@ -67,8 +67,12 @@ namespace B1CRBridge.Tests
             {
                 Thread.Sleep(100);
             }
-            Thread.Sleep(500);
-            return Directory.GetFiles(folder).OrderBy(f => File.GetLastWriteTime(f)).Last();
+            string pdf = Directory.GetFiles(folder).OrderBy(f => File.GetLastWriteTime(f)).Last();
+            for (long size = -1; size != new FileInfo(pdf).Length; Thread.Sleep(300))
+            {
+                size = new FileInfo(pdf).Length;
+            }
+            return pdf;
         }
 
         internal static string Run(string program, string arguments)

@@ -298,6 +298,10 @@ namespace CrystalDecisions.CrystalReports.Engine
                 page = Math.Max(printerSettings.FromPage, 1) - 1;
                 lastPage = Math.Min(printerSettings.ToPage, pages.Count) - 1;
             }
+            if (page > lastPage)
+            {
+                return;
+            }
             using (PrintDocument document = new PrintDocument())
             using (Font font = new Font(FontFamily.GenericMonospace, 9))
             {
