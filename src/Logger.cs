@@ -93,7 +93,7 @@ namespace B1CRBridge
             // init runs only once per process, so this file name takes effect only if nothing was
             // logged before.
             init("B1CRBridgePerf");
-            Log(LogLevel.Perf, message, true);
+            Log(LogLevel.Perf, message);
         }
 
         private static void init()

@@ -15,7 +15,7 @@ namespace B1CRBridge
 
     /// <summary>
     /// The values of one parameter: one for a discrete parameter, start and end for a range
-    /// (a nil end is open), any number for a multi-value parameter.
+    /// (a nil end is open), any number for a multi-value parameter (start and end pairs for a range).
     /// </summary>
     [ComVisible(false)]
     public class Param

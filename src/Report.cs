@@ -266,13 +266,13 @@ namespace B1CRBridge
 				bool reformatReport = IsReformatReportNeeded(tempPrinterSettings.DefaultPageSettings);
 				if (reformatReport)
 				{
-					// The report margins are divided by 20 with integer truncation before they are
-					// given to the printer page settings; for example 1440 / 20 = 72. Margins are
-					// only overwritten when the report has to be reformatted for a different page.
-					tempPrinterSettings.DefaultPageSettings.Margins.Left = (int)(m_rptDocument.PrintOptions.PageMargins.leftMargin / 20);
-					tempPrinterSettings.DefaultPageSettings.Margins.Top = (int)(m_rptDocument.PrintOptions.PageMargins.topMargin / 20);
-					tempPrinterSettings.DefaultPageSettings.Margins.Right = (int)(m_rptDocument.PrintOptions.PageMargins.rightMargin / 20);
-					tempPrinterSettings.DefaultPageSettings.Margins.Bottom = (int)(m_rptDocument.PrintOptions.PageMargins.bottomMargin / 20);
+					// The report margins (twips) become hundredths of an inch with integer truncation
+					// before they are given to the printer page settings; for example 1440 gives 100.
+					// Margins are only overwritten when the report has to be reformatted for a different page.
+					tempPrinterSettings.DefaultPageSettings.Margins.Left = (int)(m_rptDocument.PrintOptions.PageMargins.leftMargin * 100 / 1440);
+					tempPrinterSettings.DefaultPageSettings.Margins.Top = (int)(m_rptDocument.PrintOptions.PageMargins.topMargin * 100 / 1440);
+					tempPrinterSettings.DefaultPageSettings.Margins.Right = (int)(m_rptDocument.PrintOptions.PageMargins.rightMargin * 100 / 1440);
+					tempPrinterSettings.DefaultPageSettings.Margins.Bottom = (int)(m_rptDocument.PrintOptions.PageMargins.bottomMargin * 100 / 1440);
 				}
 				m_rptDocument.PrintToPrinter(tempPrinterSettings, tempPrinterSettings.DefaultPageSettings, reformatReport);
 			}
@@ -865,6 +865,7 @@ namespace B1CRBridge
 				reportForm.SetLanguage(m_viewerLanguage);
 				reportForm.SetStyle(m_viewerStyle);
 				totalPages = reportForm.GetTotalPages();
+				reportForm.Dispose();
 			}
 
 			return totalPages;
@@ -1922,7 +1923,22 @@ namespace B1CRBridge
 								if (systemParam.getAllowMultipleValues())
 								{
 									object[] values = p.Value;
-									Array.ForEach<object>(values, val => AddDiscreteParameterValueToBuffer(i, val));
+									if (systemParam.getDiscreteOrRangeKind() == 1)
+									{
+										// A range parameter takes its values in pairs: start, then end.
+										if (values.Length % 2 != 0)
+										{
+											throw new Exception("@11");
+										}
+										for (int k = 0; k < values.Length; k += 2)
+										{
+											AddRangeParameterValueToBuffer(i, values[k], values[k + 1], (values[k] == null), (values[k + 1] == null));
+										}
+									}
+									else
+									{
+										Array.ForEach<object>(values, val => AddDiscreteParameterValueToBuffer(i, val));
+									}
 									ApplyParamaterValuesInBuffer(i);
 									insertValueFlag = true;
 								}

@@ -9,6 +9,9 @@ namespace B1CRBridge.Tests
             + "<Param><Name>Period</Name><Value xsi:type='xsd:string'>A</Value><Value xsi:nil='true' /></Param>"
             + "<Param><Name>Customers</Name><Value xsi:type='xsd:string'>C1</Value><Value xsi:type='xsd:string'>C2</Value></Param>"
             + "</Params>";
+        private const string PERIODS = "<Params xmlns:xsi='http://www.w3.org/2001/XMLSchema-instance' xmlns:xsd='http://www.w3.org/2001/XMLSchema'>"
+            + "<Param><Name>Periods</Name><Value xsi:type='xsd:string'>A</Value><Value xsi:type='xsd:string'>B</Value>"
+            + "<Value xsi:type='xsd:string'>C</Value><Value xsi:nil='true' /></Param></Params>";
 
         [Fact]
         public void CountReadAndSetValues()
@@ -69,6 +72,10 @@ namespace B1CRBridge.Tests
             Assert.Contains("Parameter DocKey@ = 7", text);
             Assert.Contains("Parameter Period = [A .. *]", text);
             Assert.Contains("Parameter Customers = C1, C2", text);
+
+            report = TestFiles.Load(TestFiles.Report("", "<parameter name='Periods' kind='range' multiple='true' />"));
+            report.SetParametersInBatch(PERIODS);
+            Assert.Contains("Parameter Periods = [A .. B], [C .. *]", TestFiles.Export(report));
         }
 
         [Fact]
@@ -78,6 +85,8 @@ namespace B1CRBridge.Tests
             Assert.Equal("@11", TestFiles.Error(() => report.SetParametersInBatch(BATCH.Replace(">7</Value>", ">7</Value><Value xsi:type='xsd:string'>8</Value>"))));
             Assert.Equal("@11", TestFiles.Error(() => report.SetParametersInBatch(BATCH.Replace("<Value xsi:nil='true' />", ""))));
             Assert.Equal("@14", TestFiles.Error(() => report.SetParametersInBatch("<Params><Param>")));
+            report = TestFiles.Load(TestFiles.Report("", "<parameter name='Periods' kind='range' multiple='true' />"));
+            Assert.Equal("@11", TestFiles.Error(() => report.SetParametersInBatch(PERIODS.Replace("<Value xsi:nil='true' />", ""))));
         }
 
         [Fact]

@@ -91,8 +91,8 @@ namespace B1CRBridge.Tests
             Assert.True(DataSource.IsPLDTable("PLD_X"));
             Assert.False(DataSource.IsPLDTable("OINV"));
             Assert.Equal("RAH1", DataSource.GetSectionCode("PLD_RAH1_ORDERS"));
-            Assert.Equal("", DataSource.GetSectionCode("PLD__ITEMS"));
-            Assert.Null(DataSource.GetSectionCode("PLD_X_ORDERS"));
+            Assert.Null(DataSource.GetSectionCode("PLD__ITEMS"));
+            Assert.Equal("X", DataSource.GetSectionCode("PLD_X_ORDERS"));
             Assert.Null(DataSource.GetSectionCode("PLD_ORDERS"));
             Assert.ThrowsAny<Exception>(() => DataSource.GetSectionCode("ORDERS"));
             Assert.Equal("PLD__ITEMS", DataSource.GetInternalTableName("PLD__ITEMS_RAD1"));

@@ -46,7 +46,7 @@ namespace B1CRBridge.Tests
         }
 
         /// <summary>
-        /// The report's margins (twips / 20) replace the printer's only when the page must be reformatted.
+        /// The report's margins (twips, as hundredths of an inch) replace the printer's only when the page must be reformatted.
         /// </summary>
         [Fact]
         public void ReformatOnlyForAnotherPage()
@@ -63,8 +63,8 @@ namespace B1CRBridge.Tests
                 return settings.DefaultPageSettings.Margins.Left;
             };
             Assert.Equal(50, leftMargin("false", false, "US Letter"));
-            Assert.Equal(18, leftMargin("false", true, "US Letter"));
-            Assert.Equal(18, leftMargin("false", false, "A4"));
+            Assert.Equal(25, leftMargin("false", true, "US Letter"));
+            Assert.Equal(25, leftMargin("false", false, "A4"));
             Assert.Equal(50, leftMargin("true", true, "A4"));
         }
 

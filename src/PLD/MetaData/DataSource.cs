@@ -162,9 +162,9 @@ public class DataSource
         // The section code ends at the first underscore after "PLD_", so a section code must not
         // itself contain an underscore to be read back whole.
         int sectionCodeEndIndex = tableName.IndexOf("_", DefaultTablePrefix.Length);
-        // No further underscore, or an underscore right after a one-character part, is treated as
+        // No further underscore, or an underscore right after "PLD_" as in PLD__ITEMS, is treated as
         // a system-level table with no section.
-        if (sectionCodeEndIndex < 0 || sectionCodeEndIndex == DefaultTablePrefix.Length + 1)
+        if (sectionCodeEndIndex < 0 || sectionCodeEndIndex == DefaultTablePrefix.Length)
         {
             return null;
         }
