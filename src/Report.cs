@@ -96,10 +96,10 @@ namespace B1CRBridge
 		/// <summary>
 		/// Native callback signature: two opaque pointers, the host's user data and zero.
 		/// </summary>
-		private delegate void FOO(IntPtr userData1, IntPtr userData2);
-		private FOO callBackProc;
-		private FOO callBackProcForPreview;
-		private FOO callBackProcForLoad;
+		private delegate void NativeCallBack(IntPtr userData1, IntPtr userData2);
+		private NativeCallBack callBackProc;
+		private NativeCallBack callBackProcForPreview;
+		private NativeCallBack callBackProcForLoad;
 		private IntPtr callBackUserData;
 		private IntPtr callBackUserDataForPreview;
 		private IntPtr callBackUserDataForLoad;
@@ -782,9 +782,9 @@ namespace B1CRBridge
 			{
 				// When the report header is shown, this formula hides the page header underlay on
 				// page 1, and the report header copy added below covers that page.
-				String string_3 = "PageNumber = 1";
+				String firstPageFormula = "PageNumber = 1";
 				/// If for the report header, this H condition is true, Print on first page behaves as false.
-				bkPagSection.Format.ConditionFormulas.get_Formula(CrSectionAreaFormatConditionFormulaTypeEnum.crSectionAreaConditionFormulaTypeEnableHideForDrillDown).Text = string_3;
+				bkPagSection.Format.ConditionFormulas.get_Formula(CrSectionAreaFormatConditionFormulaTypeEnum.crSectionAreaConditionFormulaTypeEnableHideForDrillDown).Text = firstPageFormula;
 			}
 
 			((ISCRReportSectionController)((ISCRReportDefController2)clientDoc.ReportDefController).ReportSectionController).Add(bkPagSection, (ISCRArea)pHeader, 0);
@@ -1029,12 +1029,12 @@ namespace B1CRBridge
 				return null;
 			}
 
-			PrintSettings Phf = new PrintSettings();
+			PrintSettings printSettings = new PrintSettings();
 
-			Phf.setPaperSize((int)m_rptDocument.PrintOptions.PaperSize, m_rptDocument.PrintOptions.PageContentWidth, m_rptDocument.PrintOptions.PageContentHeight);
-			Phf.setLandscape((m_rptDocument.PrintOptions.PaperOrientation == CrystalDecisions.Shared.PaperOrientation.Landscape));
+			printSettings.setPaperSize((int)m_rptDocument.PrintOptions.PaperSize, m_rptDocument.PrintOptions.PageContentWidth, m_rptDocument.PrintOptions.PageContentHeight);
+			printSettings.setLandscape((m_rptDocument.PrintOptions.PaperOrientation == CrystalDecisions.Shared.PaperOrientation.Landscape));
 
-			return Phf;
+			return printSettings;
 		}
 
 		/// <summary>
@@ -2736,7 +2736,7 @@ namespace B1CRBridge
 		{
 			Logger.LogInfo("Report:SetCallbackProc()");
 
-			callBackProc = (FOO)GetDelegateFromIntPtr(address, typeof(FOO));
+			callBackProc = (NativeCallBack)GetDelegateFromIntPtr(address, typeof(NativeCallBack));
 			this.callBackUserData = callBackUserData;
 		}
 
@@ -2766,7 +2766,7 @@ namespace B1CRBridge
 		{
 			Logger.LogInfo("Report:SetCallbackProcForPreview()");
 
-			callBackProcForPreview = (FOO)GetDelegateFromIntPtr(address, typeof(FOO));
+			callBackProcForPreview = (NativeCallBack)GetDelegateFromIntPtr(address, typeof(NativeCallBack));
 			callBackUserDataForPreview = callBackUserData;
 		}
 
@@ -2784,7 +2784,7 @@ namespace B1CRBridge
 		{
 			Logger.LogInfo("Report:SetCallbackProcForLoad()");
 
-			this.callBackProcForLoad = (FOO)GetDelegateFromIntPtr(address, typeof(FOO));
+			this.callBackProcForLoad = (NativeCallBack)GetDelegateFromIntPtr(address, typeof(NativeCallBack));
 			this.callBackUserDataForLoad = callBackUserData;
 		}
 
