@@ -168,7 +168,7 @@ namespace B1CRBridge
 		{
 			Logger.LogPerf("Start Report:Load()");
 
-			Logger.LogInfo("Report:Load({0})", new object[] { fileName });
+			Logger.LogInfo("Report:Load({0})", fileName);
 			// Each Load creates a new temp file set, which holds the PLD XML file. Close()
 			// releases it.
 			m_tempFiles = new TempFileManager();
@@ -244,7 +244,7 @@ namespace B1CRBridge
 		/// </summary>
 		public void SetReportTitle(string rptFileName, string reportName)
 		{
-			Logger.LogInfo("Report:SetReportTitle({0},{1})", new object[] { rptFileName, reportName });
+			Logger.LogInfo("Report:SetReportTitle({0},{1})", rptFileName, reportName);
 			// The title is saved by writing the whole report to rptFileName.
 			m_rptDocument.SummaryInfo.ReportTitle = reportName;
 			m_rptDocument.SaveAs(rptFileName);
@@ -605,7 +605,7 @@ namespace B1CRBridge
 		/// </summary>
 		public void ApplyDataSource(int loadTime)
 		{
-			Logger.LogInfo("Report:ApplyDataSource({0})", new object[] { loadTime });
+			Logger.LogInfo("Report:ApplyDataSource({0})", loadTime);
 			foreach (var pair in AllTables)
 			{
 				Table table = pair.Value;
@@ -768,7 +768,7 @@ namespace B1CRBridge
 			int pageHeight = m_rptDocument.PrintOptions.PageContentHeight;
 
 			//Get Report Document
-			CrystalDecisions.ReportAppServer.ClientDoc.ISCDReportClientDocument clientDoc = (CrystalDecisions.ReportAppServer.ClientDoc.ISCDReportClientDocument)m_rptDocument.ReportClientDocument;
+			CrystalDecisions.ReportAppServer.ClientDoc.ISCDReportClientDocument clientDoc = m_rptDocument.ReportClientDocument;
 
 			Section bkPagSection = new Section();
 			bkPagSection.Name = "B1_Background_PIC_PH";
@@ -787,7 +787,7 @@ namespace B1CRBridge
 				bkPagSection.Format.ConditionFormulas.get_Formula(CrSectionAreaFormatConditionFormulaTypeEnum.crSectionAreaConditionFormulaTypeEnableHideForDrillDown).Text = firstPageFormula;
 			}
 
-			((ISCRReportSectionController)((ISCRReportDefController2)clientDoc.ReportDefController).ReportSectionController).Add(bkPagSection, (ISCRArea)pHeader, 0);
+			((ISCRReportSectionController)((ISCRReportDefController2)clientDoc.ReportDefController).ReportSectionController).Add(bkPagSection, pHeader, 0);
 
 
 			((ISCRReportObjectController)((ISCRReportDefController2)clientDoc.ReportDefController).ReportObjectController).ImportPicture(picFilePath, bkPagSection, 0, 0);
@@ -812,7 +812,7 @@ namespace B1CRBridge
 				bkRptSection.Kind = CrAreaSectionKindEnum.crAreaSectionKindReportHeader;
 				bkRptSection.Format.EnableUnderlaySection = true;
 				bkRptSection.Width = pageWidth;
-				((ISCRReportSectionController)((ISCRReportDefController2)clientDoc.ReportDefController).ReportSectionController).Add(bkRptSection, (ISCRArea)rHeader, 0);
+				((ISCRReportSectionController)((ISCRReportDefController2)clientDoc.ReportDefController).ReportSectionController).Add(bkRptSection, rHeader, 0);
 				((ISCRReportObjectController)((ISCRReportDefController2)clientDoc.ReportDefController).ReportObjectController).ImportPicture(picFilePath, bkRptSection, 0, 0);
 				copyFromPageH = ((ISCRReportObject)bkRptSection.ReportObjects[0]);
 				copyToPageH = copyFromPageH.Clone(true);
@@ -1747,7 +1747,7 @@ namespace B1CRBridge
 
 		private void SetConnectionInfo(IConnectionInfo connInfo, long supportedCount)
 		{
-			Logger.LogInfo("Report:SetConnectionInfo({0})", new object[] { supportedCount });
+			Logger.LogInfo("Report:SetConnectionInfo({0})", supportedCount);
 
 			DBLogonInfo logonInfo = null;
 			if (m_dbLogonInfos.ContainsKey(supportedCount))
@@ -1764,7 +1764,7 @@ namespace B1CRBridge
 				{
 					connInfo.SetConnection(m_dbServerName, m_companyDBName, m_dbUserName, m_dbPassword);
 				}
-				Logger.LogInfo("SetConnection({4} - logonInfo==NULL), Server={0}, DB={1}, Trusted={2}, User={3}", new object[] { m_dbServerName, m_companyDBName, m_useTrusted, m_dbUserName, supportedCount });
+				Logger.LogInfo("SetConnection({4} - logonInfo==NULL), Server={0}, DB={1}, Trusted={2}, User={3}", m_dbServerName, m_companyDBName, m_useTrusted, m_dbUserName, supportedCount);
 			}
 			else
 			{
@@ -1776,13 +1776,13 @@ namespace B1CRBridge
 				{
 					connInfo.SetConnection(logonInfo.m_dbServerName, logonInfo.m_companyDBName, logonInfo.m_dbUserName, logonInfo.m_dbPassword);
 				}
-				Logger.LogInfo("SetConnection({4}), Server={0}, DB={1}, Trusted={2}, User={3}", new object[] { logonInfo.m_dbServerName, logonInfo.m_companyDBName, logonInfo.m_useTrusted, logonInfo.m_dbUserName, supportedCount });
+				Logger.LogInfo("SetConnection({4}), Server={0}, DB={1}, Trusted={2}, User={3}", logonInfo.m_dbServerName, logonInfo.m_companyDBName, logonInfo.m_useTrusted, logonInfo.m_dbUserName, supportedCount);
 			}
 		}
 
 		private void SetConnectionInfo(IConnectionInfo connInfo, long supportedCount, ReportDocument rpt, int loadTime)
 		{
-			Logger.LogInfo("Report:SetConnectionInfo({0}, report={1}, loadTime={2})", new object[] { supportedCount, rpt.Name, loadTime });
+			Logger.LogInfo("Report:SetConnectionInfo({0}, report={1}, loadTime={2})", supportedCount, rpt.Name, loadTime);
 
 			DBLogonInfo logonInfo = null;
 			if (m_dbLogonInfos.ContainsKey(supportedCount))
@@ -2282,7 +2282,7 @@ namespace B1CRBridge
 					// The doubled braces are format escapes, giving
 					// "DRIVER={HDBODBC32};UID=u;PWD=p;SERVERNODE=s;DATABASE=d".
 					string dsnStr1 = "DRIVER={{" + STR_HDB_ODBC_VER32 + "}};UID={0};PWD={1};SERVERNODE={2};DATABASE={3}";
-					string dsn1 = string.Format(dsnStr1, new object[] { m_dbIMCEUser, m_dbIMCEPwd, m_dbIMCEServer, m_dbIMCEDatabase });
+					string dsn1 = string.Format(dsnStr1, m_dbIMCEUser, m_dbIMCEPwd, m_dbIMCEServer, m_dbIMCEDatabase);
 					dbLogonInfo.ConnectionInfo.ServerName = dsn1;
 					dbLogonInfo.ConnectionInfo.DatabaseName = m_dbIMCEDatabase;
 					dbLogonInfo.ConnectionInfo.UserID = m_dbIMCEUser;
@@ -2729,7 +2729,7 @@ namespace B1CRBridge
 			callBackInfo = info;
 			// SetCallbackProc must have been called with a non-zero address before a link click
 			// fires.
-			callBackProc(callBackUserData, (IntPtr)0);
+			callBackProc(callBackUserData, IntPtr.Zero);
 		}
 
 		public void SetCallbackProc(IntPtr address, IntPtr callBackUserData)
@@ -2758,7 +2758,7 @@ namespace B1CRBridge
 
 			if (callBackProcForPreview != null)
 			{
-				callBackProcForPreview(callBackUserDataForPreview, (IntPtr)0);
+				callBackProcForPreview(callBackUserDataForPreview, IntPtr.Zero);
 			}
 		}
 
@@ -2776,7 +2776,7 @@ namespace B1CRBridge
 
 			if (callBackProcForLoad != null)
 			{
-				callBackProcForLoad(callBackUserDataForLoad, (IntPtr)0);
+				callBackProcForLoad(callBackUserDataForLoad, IntPtr.Zero);
 			}
 		}
 
