@@ -172,7 +172,7 @@ namespace B1CRBridge
             // Reports that use another database connection keep their own data source.
             if (!report.HasAnotherDBConnection())
             {
-                report.ApplyDataSource(1);
+                report.ApplyDataSource((int)RptLoadTime.crDesignTime);
             }
             // The file is overwritten in place with the new connection info.
             report.SaveAs(reportFile);

@@ -1923,7 +1923,7 @@ namespace B1CRBridge
 								if (systemParam.getAllowMultipleValues())
 								{
 									object[] values = p.Value;
-									if (systemParam.getDiscreteOrRangeKind() == 1)
+									if (systemParam.getDiscreteOrRangeKind() == (int)DiscreteOrRangeKind.RangeValue)
 									{
 										// A range parameter takes its values in pairs: start, then end.
 										if (values.Length % 2 != 0)
@@ -1943,7 +1943,7 @@ namespace B1CRBridge
 									insertValueFlag = true;
 								}
 								// Discrete
-								else if (systemParam.getDiscreteOrRangeKind() == 0)
+								else if (systemParam.getDiscreteOrRangeKind() == (int)DiscreteOrRangeKind.DiscreteValue)
 								{
 									// A discrete parameter needs exactly one value and a range
 									// exactly two; a null end becomes unbounded.
@@ -1956,7 +1956,7 @@ namespace B1CRBridge
 									insertValueFlag = true;
 								}
 								// Range
-								else if (systemParam.getDiscreteOrRangeKind() == 1)
+								else if (systemParam.getDiscreteOrRangeKind() == (int)DiscreteOrRangeKind.RangeValue)
 								{
 									if (p.Value.Length != 2)
 									{
@@ -2136,7 +2136,7 @@ namespace B1CRBridge
 			// which change table locations.
 			if (m_dbLogonInfos.Count > 0 || HasAnotherDBConnection())
 			{
-				ApplyMultiDBDataSource(0);
+				ApplyMultiDBDataSource((int)RptLoadTime.crRunTime);
 				foreach (ReportDocument sub in m_rptDocument.Subreports)
 				{
 					for (int i = 0; i < sub.DataSourceConnections.Count; i++)
@@ -2155,7 +2155,7 @@ namespace B1CRBridge
 			else
 			{
 				UpdateReportSource(m_rptDocument);
-				ApplyDataSource(0);
+				ApplyDataSource((int)RptLoadTime.crRunTime);
 				SetReportConnection();
 			}
 
