@@ -2456,7 +2456,6 @@ namespace B1CRBridge
 
 		public bool IsIMCEDataBasedRpt()
 		{
-			bool bRet = false;
 			if (m_rptDocument != null)
 			{
 				// Any table in the main report or a subreport using the HDB driver marks the whole
@@ -2475,7 +2474,7 @@ namespace B1CRBridge
 					}
 				}
 			}
-			return bRet;
+			return false;
 		}
 
 		public void SetSchemaForParam(long index)
