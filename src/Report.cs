@@ -584,15 +584,15 @@ namespace B1CRBridge
 				Table table = pair.Value;
 				if (getDataSourceType(table) == DataSourceType.xml)
 				{
-					String Name = table.Location;
-					if (Name.StartsWith(B1_CR_XML_DATA_SOURCE_NAME_PREFIX))
+					String dataSourceName = table.Location;
+					if (dataSourceName.StartsWith(B1_CR_XML_DATA_SOURCE_NAME_PREFIX))
 					{
 						// "First" means the smallest name by culture-sensitive string.Compare
 						// among tables whose location starts with B1_CR_, not the first in table
 						// order. Returns an empty string when there is none.
-						if ("" == ret || string.Compare(Name, ret) < 0)
+						if ("" == ret || string.Compare(dataSourceName, ret) < 0)
 						{
-							ret = Name;
+							ret = dataSourceName;
 						}
 					}
 				}
@@ -1124,8 +1124,8 @@ namespace B1CRBridge
 			CrystalDecisions.ReportAppServer.Controllers.ReportObjectController ctrlObj = ((CrystalDecisions.ReportAppServer.Controllers.ISCRReportDefController2)clientDoc.ReportDefController).ReportObjectController;
 			foreach (CrystalDecisions.ReportAppServer.ReportDefModel.ReportObject p in ((CrystalDecisions.ReportAppServer.Controllers.ISCRReportObjectController)ctrlObj).GetReportObjectsByKind(CrReportObjectKindEnum.crReportObjectKindPicture))
 			{
-				string temp = ((CrystalDecisions.ReportAppServer.ReportDefModel.ISCRObjectFormat)p.Format).HyperlinkText;
-				if (temp != null && temp.IndexOf("$b1$") > -1)
+				string hyperlink = ((CrystalDecisions.ReportAppServer.ReportDefModel.ISCRObjectFormat)p.Format).HyperlinkText;
+				if (hyperlink != null && hyperlink.IndexOf("$b1$") > -1)
 				{
 					((CrystalDecisions.ReportAppServer.Controllers.ISCRReportObjectController)((CrystalDecisions.ReportAppServer.Controllers.ISCRReportDefController2)clientDoc.ReportDefController).ReportObjectController).Remove(p);
 				}
